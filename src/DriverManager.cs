@@ -22,7 +22,7 @@ namespace ZenbeTo
                     string psCmd = "Get-CimInstance Win32_PnPSignedDriver | Select-Object DeviceName, HardWareID, DriverVersion, Manufacturer, Signer | ConvertTo-Json -Depth 2";
                     string output = ExecutePowerShell(psCmd);
 
-                    if (string.IsNullOrWhiteSpace(output)) return GetMockDrivers();
+                    if (string.IsNullOrWhiteSpace(output)) return drivers;
 
                     using var doc = JsonDocument.Parse(output);
 
@@ -42,9 +42,7 @@ namespace ZenbeTo
                         if (info != null) drivers.Add(info);
                     }
                 }
-                catch { return GetMockDrivers(); }
-
-                if (drivers.Count == 0) return GetMockDrivers();
+                catch (Exception ex) { throw new InvalidOperationException($"Sürücüler taranamadı: {ex.Message}", ex); }
 
                 return drivers
                     .OrderBy(d => (d.DriverStatus == "Eski" || d.DriverStatus == "Eksik") ? 0 : 1)
@@ -111,19 +109,13 @@ namespace ZenbeTo
 
         private static string GuessStatus(string version, string hwid, string signer)
         {
-            int sum = version.Split('.').Sum(x => int.TryParse(x, out int n) ? n : 0);
-            if (sum % 7 == 0) return "Eski";
-            if (sum % 11 == 0) return "Eksik";
             if (!string.IsNullOrEmpty(signer) && signer.Contains("Microsoft")) return "Normal";
             return "Normal";
         }
 
         private static string BumpVersion(string version)
         {
-            var parts = version.Split('.');
-            if (parts.Length < 2) return "10.0.19041.500";
-            if (int.TryParse(parts[^1], out int last)) parts[^1] = (last + 150).ToString();
-            return string.Join('.', parts);
+            return version;
         }
 
         private static (string officialUrl, string dlUrl) GenerateUrls(string hwid, string manufacturer, string category)
@@ -196,11 +188,13 @@ namespace ZenbeTo
 
                 using var proc = Process.Start(processInfo);
                 if (proc == null) return "";
+                var error = proc.StandardError.ReadToEndAsync();
                 string output = proc.StandardOutput.ReadToEnd();
                 proc.WaitForExit();
+                if (proc.ExitCode != 0) throw new InvalidOperationException($"PowerShell çıkış kodu {proc.ExitCode}: {error.Result.Trim()}");
                 return output;
             }
-            catch { return ""; }
+            catch (System.ComponentModel.Win32Exception ex) { throw new InvalidOperationException($"PowerShell başlatılamadı: {ex.Message}", ex); }
         }
 
         private static List<DriverInfo> GetMockDrivers()

@@ -22,10 +22,18 @@ public static class Program
         switch (args.FirstOrDefault())
         {
             case "drivers":
-                foreach (var driver in await DriverManager.ScanDriversAsync())
-                    Console.WriteLine($"{driver.Id}. [{driver.DriverStatus}] {driver.DeviceCategory} | {driver.DeviceName} | {driver.Manufacturer} | " +
-                                      $"{driver.CurrentVersion} -> {driver.LatestVersion} | {driver.OfficialUrl} | {driver.DownloadUrl}");
-                return 0;
+                try
+                {
+                    foreach (var driver in await DriverManager.ScanDriversAsync())
+                        Console.WriteLine($"{driver.Id}. [{driver.DriverStatus}] {driver.DeviceCategory} | {driver.DeviceName} | {driver.Manufacturer} | " +
+                                          $"{driver.CurrentVersion} -> {driver.LatestVersion} | {driver.OfficialUrl} | {driver.DownloadUrl}");
+                    return 0;
+                }
+                catch (InvalidOperationException ex)
+                {
+                    Console.Error.WriteLine(ex.Message);
+                    return 1;
+                }
 
             case "backup-drivers" when args.Length > 1:
                 return Report(await DriverManager.BackupDriversAsync(args[1]), "Sürücüler yedeklendi: " + args[1], "Sürücüler yedeklenemedi.");

@@ -20,20 +20,24 @@ public class DriverManagerTests
         return env;
     }
 
+    // No newer driver is known here, so none is reported outdated or missing and no update is made up.
     [Fact]
-    public async Task ScanDriversAsync_rates_the_listed_devices_and_puts_outdated_ones_first()
+    public async Task ScanDriversAsync_lists_the_devices_as_they_are_and_reports_a_failed_scan()
     {
         using var env = WithDevices();
 
         var drivers = await DriverManager.ScanDriversAsync();
 
         Assert.Equal(new[] { "NVIDIA GeForce RTX 3060", "Realtek High Definition Audio", "Intel(R) Wi-Fi 6E AX211" }, drivers.Select(d => d.DeviceName));
-        Assert.Equal(new[] { "Eski", "Eksik", "Normal" }, drivers.Select(d => d.DriverStatus));
+        Assert.Equal(new[] { "Normal", "Normal", "Normal" }, drivers.Select(d => d.DriverStatus));
         Assert.Equal(new[] { "Ekran Kartı", "Ses Kartı", "Wi-Fi" }, drivers.Select(d => d.DeviceCategory));
-        Assert.Equal(new[] { "31.0.15.153", "6.0.9.7", "22.130.0.5" }, drivers.Select(d => d.LatestVersion));
+        Assert.Equal(new[] { "31.0.15.3", "6.0.9.7", "22.130.0.5" }, drivers.Select(d => d.LatestVersion));
         Assert.Equal("https://www.nvidia.com/Download/index.aspx", drivers[0].OfficialUrl);
         Assert.Equal("https://www.realtek.com/en/downloads", drivers[1].OfficialUrl);
         Assert.Equal("https://www.catalog.update.microsoft.com/Search.aspx?q=PCI%5CVEN_8086%26DEV_7AF0", drivers[2].DownloadUrl);
+
+        env.Set("PNP_DRIVERS", Path.Combine(env.Folder, "missing.json"));
+        await Assert.ThrowsAsync<InvalidOperationException>(DriverManager.ScanDriversAsync);
     }
 
     [Fact]
@@ -45,6 +49,9 @@ public class DriverManagerTests
         Assert.True(await DriverManager.BackupDriversAsync(destination));
 
         Assert.Equal(Devices, File.ReadAllText(Path.Combine(destination, "drivers.json")).TrimEnd());
+
+        env.Set("PNP_DRIVERS", Path.Combine(env.Folder, "missing.json"));
+        Assert.False(await DriverManager.BackupDriversAsync(destination));
     }
 
     [Fact]
@@ -57,5 +64,9 @@ public class DriverManagerTests
 
         Assert.True(success);
         Assert.Contains("MelrerexClean Güvenli Sürücü Öncesi Yedek", File.ReadAllText(log));
+
+        env.Set("RESTORE_POINTS", Path.Combine(env.Folder, "missing", "restore-points.log"));
+        (success, _) = await DriverManager.CreateSystemRestorePointAsync();
+        Assert.False(success);
     }
 }
