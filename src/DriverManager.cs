@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 
@@ -120,7 +118,7 @@ namespace ZenbeTo
 
         private static (string officialUrl, string dlUrl) GenerateUrls(string hwid, string manufacturer, string category)
         {
-            string catalogSearch = System.Uri.EscapeDataString(string.IsNullOrEmpty(hwid) ? "" : hwid.Split('\n').First().Trim());
+            string catalogSearch = Uri.EscapeDataString(string.IsNullOrEmpty(hwid) ? "" : hwid.Split('\n').First().Trim());
             string msUrl = $"https://www.catalog.update.microsoft.com/Search.aspx?q={catalogSearch}";
 
             string official = "https://www.microsoft.com/tr-tr/download";

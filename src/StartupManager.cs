@@ -36,7 +36,7 @@ public static class StartupManager
                         RegistryKey = @"HKCU\Software\Microsoft\Windows\CurrentVersion\Run",
                         Impact = impact,
                         Status = IsCriticalSystemApp(valueName) ? "Sistem" : "Aktif",
-                        CreatedAt = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
+                        CreatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
                     });
                 }
             }
@@ -109,7 +109,7 @@ public static class StartupManager
             if (enabled)
             {
                 string? exePath = Environment.ProcessPath;
-                if (string.IsNullOrWhiteSpace(exePath) || !System.IO.File.Exists(exePath))
+                if (string.IsNullOrWhiteSpace(exePath) || !File.Exists(exePath))
                     return false;
 
                 key.SetValue(AppRunName, "\"" + exePath + "\"", RegistryValueKind.String);
