@@ -33,7 +33,7 @@ public static class StartupManager
                         Id = idCounter++,
                         AppName = valueName,
                         ExePath = path,
-                        RegistryKey = @"HKCU\Software\Microsoft\Windows\CurrentVersion\Run",
+                        RegistryKey = @"HKCU\" + RunKeyPath,
                         Impact = impact,
                         Status = IsCriticalSystemApp(valueName) ? "Sistem" : "Aktif",
                         CreatedAt = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")
